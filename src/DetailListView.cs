@@ -226,4 +226,21 @@ namespace ticker_app {
 			base.Dispose (disposing);
 		}
 	}
+
+	/// <summary>
+	/// One row of the detail list: two columns, each a string or a bitmap with its alignment and
+	/// colour. A value type: ParseAfterHours reads, edits and stores rows back.
+	/// </summary>
+	public struct itemInfo {
+		public string col1Str;
+		public bool col1IsBmp;
+		public Bitmap col1Bmp;
+		public StringFormat col1Align;
+		public Color col1Color;
+		public string col2Str;
+		public bool col2IsBmp;
+		public Bitmap col2Bmp;
+		public StringFormat col2Align;
+		public Color col2Color;
+	}
 }

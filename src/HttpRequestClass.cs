@@ -6,6 +6,7 @@ using System.IO;
 namespace ticker_app
 {
     public enum WebReqStatus { Pending, Done, Failed, Timedout }
+    public enum WebReqType { Quotes, ShortQuotes, SmallChart, BigChart, ShortNews, LongNews, LookUp, AfterHoursQuote, MostActives, ComInfo }
     /// <summary>
     /// Runs one web request on a background thread, started from the constructor. The caller polls
     /// IsDone and, once it reports Done, reads the result with the getter for that request type.

@@ -21,6 +21,7 @@ namespace ticker_app {
         private System.Windows.Forms.Timer newsProgBarTimer;
 
         private System.Windows.Forms.MenuItem menuItemUpdate;
+        private System.Windows.Forms.MenuItem menuItemView;
         /// <include file='doc/NewsHeadlines.xml' path='NewsHeadlines/parentForm/*' />
         public Main parentForm;
         private string news;
@@ -56,6 +57,7 @@ namespace ticker_app {
 
             newsProgBarTimer = new System.Windows.Forms.Timer();
             menuItemUpdate = new System.Windows.Forms.MenuItem();
+            menuItemView = new System.Windows.Forms.MenuItem();
             SuspendLayout();
             //
             // mainMenu1
@@ -71,8 +73,15 @@ namespace ticker_app {
             //
             // menuItemMenu
             //
+            menuItemMenu.MenuItems.Add(menuItemView);
             menuItemMenu.MenuItems.Add(menuItemUpdate);
             menuItemMenu.Text = "Menu";
+            //
+            // menuItemView
+            //
+            menuItemView.Text = "View";
+            menuItemView.Click +=
+                new System.EventHandler(MenuItemViewClick);
             //
             // menuItemUpdate
             //
@@ -415,5 +424,41 @@ namespace ticker_app {
 
             return retVal;
         }
+    }
+
+    /// <summary>
+    /// The Win32 gradient fill that GradientFill calls, from coredll.dll.
+    /// </summary>
+    public sealed class Win32Helper {
+        public struct TRIVERTEX {
+            public int x;
+            public int y;
+            public ushort Red;
+            public ushort Green;
+            public ushort Blue;
+            public ushort Alpha;
+            // Colour channels are 16 bits wide, the 8-bit value in the high byte.
+            public TRIVERTEX(int x, int y, Color color) {
+                this.x = x;
+                this.y = y;
+                Red = (ushort)(color.R << 8);
+                Green = (ushort)(color.G << 8);
+                Blue = (ushort)(color.B << 8);
+                Alpha = (ushort)(color.A << 8);
+            }
+        }
+
+        public struct GRADIENT_RECT {
+            public uint UpperLeft;
+            public uint LowerRight;
+            public GRADIENT_RECT(uint upperLeft, uint lowerRight) {
+                UpperLeft = upperLeft;
+                LowerRight = lowerRight;
+            }
+        }
+
+        [System.Runtime.InteropServices.DllImport("coredll.dll", SetLastError = true)]
+        public static extern bool GradientFill(IntPtr hdc, TRIVERTEX[] pVertex, uint dwNumVertex,
+            GRADIENT_RECT[] pMesh, uint dwNumMesh, uint dwMode);
     }
 }

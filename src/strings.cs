@@ -914,4 +914,86 @@ namespace ticker_app
 		}
 	}
 
+
+	public enum SortMethod { ByName, ByChange, ByChangePerc }
+
+	/// <summary>
+	/// Comparers for StockListView: A ascending, D descending, by symbol, change or change %.
+	/// </summary>
+	public class SortByNameA : IComparer {
+		public int Compare(object x, object y) {
+			return String.CompareOrdinal(((stockInfo)x).symbol, ((stockInfo)y).symbol);
+		}
+	}
+
+	public class SortByNameD : IComparer {
+		public int Compare(object x, object y) {
+			return String.CompareOrdinal(((stockInfo)y).symbol, ((stockInfo)x).symbol);
+		}
+	}
+
+	public class SortByChangeA : IComparer {
+		public int Compare(object x, object y) {
+			return ((stockInfo)x).change.CompareTo(((stockInfo)y).change);
+		}
+	}
+
+	public class SortByChangeD : IComparer {
+		public int Compare(object x, object y) {
+			return ((stockInfo)y).change.CompareTo(((stockInfo)x).change);
+		}
+	}
+
+	public class SortByChangePercA : IComparer {
+		public int Compare(object x, object y) {
+			return ((stockInfo)x).changePerc.CompareTo(((stockInfo)y).changePerc);
+		}
+	}
+
+	public class SortByChangePercD : IComparer {
+		public int Compare(object x, object y) {
+			return ((stockInfo)y).changePerc.CompareTo(((stockInfo)x).changePerc);
+		}
+	}
+
+	/// <summary>
+	/// A price alarm of a stock; the list shows the alarm image when one is enabled.
+	/// </summary>
+	public struct alarmInfo {
+		public bool enabled;
+	}
+
+	/// <summary>
+	/// One stock of Main's stocksArray. A class, so the global and the filtered list share one
+	/// object per stock. changePerc is a fraction (0.0152 for 1.52%).
+	/// </summary>
+	public class stockInfo {
+		public string symbol = "";
+		public string name = "";
+		public string date = "";
+		public string time = "";
+		public string bid = "";
+		public string ask = "";
+		public string openPrice = "";
+		public string rangeLow = "";
+		public string rangeHigh = "";
+		public string pe = "";
+		public string eps = "";
+		public string range52wkLow = "";
+		public string range52wkHigh = "";
+		public double lastTrade;
+		public double change;
+		public double changePerc;
+		public double prevCls;
+		public double costBasis;
+		public long volume;
+		public int noOfShares;
+		public bool updated;
+		public bool movingUp;
+		public alarmInfo alarm1;
+		public alarmInfo alarm2;
+		public alarmInfo alarm3;
+		public alarmInfo alarm4;
+	}
+
 }
