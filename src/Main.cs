@@ -292,6 +292,8 @@ namespace ticker_app
 			sdf = new StockDetailForm(this);
 			nh = new NewsHeadlines(this);
 			sc = new StockChart(this);
+			// The device shows every screen at full size, and these three lay themselves out for it.
+			sdf.ClientSize = nh.ClientSize = sc.ClientSize = ClientSize;
 
 			myDelegateLCDEvent = new LCDEventDelegate(LCDEvent);
 			myDelegatePluginEvent = new PluginEventDelegate(PluginEvent);
