@@ -255,6 +255,19 @@ namespace ticker_app.Tests
 			return main.stocksArray.Cast<stockInfo>().First(s => s.symbol == symbol);
 		}
 
+		/// <summary>
+		/// Writes a home-screen layout in a folder of its own and points the home-screen setting
+		/// at it, as the device names it (with backslashes). Returns that folder, so named.
+		/// </summary>
+		public static string HomeLayout(string folder, string xml)
+		{
+			string dir = Path.Combine(Path.GetDirectoryName(StqFixture.Queues), folder);
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "home.xml"), xml);
+			Registry.CurrentUser.CreateSubKey("ControlPanel\\Home").SetValue("Scheme", dir.Replace('/', '\\') + "\\home.xml");
+			return dir;
+		}
+
 		public static int Requests(string part)
 		{
 			lock (StqFixture.Finance.Requests) {

@@ -376,11 +376,7 @@ namespace ticker_app.Tests
 		public void Job20_AddToHomeScreenWritesTheLayoutAndPointsTheSettingAtIt()
 		{
 			StqFixture.Gui(delegate() {
-				string dir = Path.Combine(Path.GetDirectoryName(StqFixture.Queues), "home");
-				Directory.CreateDirectory(dir);
-				File.WriteAllText(Path.Combine(dir, "home.xml"), "<home><title>Plain</title><plugin name=\"clock\"></plugin><plugin name=\"calendar\"></plugin></home>");
-				string scheme = dir.Replace('/', '\\') + "\\home.xml";
-				Registry.CurrentUser.CreateSubKey("ControlPanel\\Home").SetValue("Scheme", scheme);
+				string dir = T.HomeLayout("home", "<home><title>Plain</title><plugin name=\"clock\"></plugin><plugin name=\"calendar\"></plugin></home>");
 				Main main = T.Main("");
 				T.Modal(() => T.Click(main, "menuItemHomeScreen"), T.Answer(DialogResult.Yes));
 				string copy = dir.Replace('/', '\\') + "\\STQ.home.xml";

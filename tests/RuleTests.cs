@@ -224,11 +224,8 @@ namespace ticker_app.Tests
 		public void HomeScreenIsLeftAloneWhenTheLayoutHasTheTickerAlready()
 		{
 			StqFixture.Gui(delegate() {
-				string dir = Path.Combine(Path.GetDirectoryName(StqFixture.Queues), "home2");
-				Directory.CreateDirectory(dir);
-				File.WriteAllText(Path.Combine(dir, "home.xml"), "<home><title>T</title><plugin name=\"StockTicker\"></plugin></home>");
-				string scheme = dir.Replace('/', '\\') + "\\home.xml";
-				Registry.CurrentUser.CreateSubKey("ControlPanel\\Home").SetValue("Scheme", scheme);
+				string dir = T.HomeLayout("home2", "<home><title>T</title><plugin name=\"StockTicker\"></plugin></home>");
+				object scheme = Registry.CurrentUser.OpenSubKey("ControlPanel\\Home").GetValue("Scheme");
 				new HomeScreenLayout().AddPlugin("<plugin name=\"stockticker\"></plugin>", 1);
 				Assert.False(File.Exists(Path.Combine(dir, "STQ.home.xml")));
 				Assert.Equal(scheme, Registry.CurrentUser.OpenSubKey("ControlPanel\\Home").GetValue("Scheme"));
