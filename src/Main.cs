@@ -487,6 +487,9 @@ namespace ticker_app
 		public void ParseQuotes(string csv)
 		{
 			CultureInfo us = CultureInfo.InvariantCulture;
+			foreach (stockInfo si in stocksArray) {
+				si.updated = false;
+			}
 			foreach (string line in csv.Split('\n')) {
 				ArrayList fields = SplitCsv(line.Trim());
 				if (fields.Count < 16) {

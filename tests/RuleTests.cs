@@ -71,6 +71,7 @@ namespace ticker_app.Tests
 				main.AddSymbols("IBM XOM XOM ");
 				Assert.Equal(new[] { "IBM", "XOM" }, main.stocksArray.Cast<stockInfo>().Select(s => s.symbol));
 				Assert.True(T.Pump(() => T.Requests("quotes.csv?s=XOM&") == 1 && T.Quoted(main)));
+				Assert.Equal(new[] { "XOM" }, main.stocksArray.Cast<stockInfo>().Where(s => s.updated).Select(s => s.symbol));
 				main.AddSymbols(null);
 				Assert.Equal(2, main.stocksArray.Count);
 			});
