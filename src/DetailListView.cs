@@ -140,6 +140,9 @@ namespace ticker_app {
 		public void UpdateVs() {
 			// Whole rows that fit, e.g. a height of 270 with ItemHeight 27 gives 10.
 			int drawCount = myClientSize.Height / ItemHeight;
+			if (offScreen != null) {
+				offScreen.Dispose();
+			}
 			if (((StockDetailForm)(this.Parent)).detailItems.Count > drawCount) {
 				this.VScrollBar.Visible = true;
 				this.VScrollBar.LargeChange = drawCount;
@@ -170,6 +173,8 @@ namespace ticker_app {
 			Font tempFont;
 			Rectangle dest = new Rectangle(0, itemTop, myClientSize.Width - (VScrollBar.Visible? VScrollBar.Width : 0), ItemHeight);
 			Rectangle dest2;
+			SolidBrush col1Brush = new SolidBrush(ii.col1Color);
+			SolidBrush col2Brush = new SolidBrush(ii.col2Color);
 			
 			if (highlighted) { //Pick your mode.
 				gOffScreen.DrawImage(bmp_glass_dark, dest, 0, 0, bmp_glass_dark.Width, bmp_glass_dark.Height, GraphicsUnit.Pixel, ia);
@@ -183,13 +188,15 @@ namespace ticker_app {
 			//Draw Altered Text.
 			if (ii.col1IsBmp == false && ii.col1Str != null && ii.col2IsBmp == false && ii.col2Str == null) {
 				dest2 = new Rectangle(col1p, itemTop + 3, colMaxp - col1p, ItemHeight);
-				gOffScreen.DrawString(ii.col1Str, tempFont, new SolidBrush(ii.col1Color), dest2, ii.col1Align);
+				gOffScreen.DrawString(ii.col1Str, tempFont, col1Brush, dest2, ii.col1Align);
 			} else if (ii.col1IsBmp == false && ii.col1Str != null && ii.col2IsBmp == false && ii.col2Str != null) {
 				dest2 = new Rectangle(col1p, itemTop + 3, col2p - col1p, ItemHeight);
-				gOffScreen.DrawString(ii.col1Str, tempFont, new SolidBrush(ii.col1Color), dest2, ii.col1Align);
+				gOffScreen.DrawString(ii.col1Str, tempFont, col1Brush, dest2, ii.col1Align);
 				dest2 = new Rectangle(col3p, itemTop + 3, colMaxp - col3p, ItemHeight);
-				gOffScreen.DrawString(ii.col2Str, tempFont, new SolidBrush(ii.col2Color), dest2, ii.col2Align);
+				gOffScreen.DrawString(ii.col2Str, tempFont, col2Brush, dest2, ii.col2Align);
 			}
+			col1Brush.Dispose();
+			col2Brush.Dispose();
 			itemTop += ItemHeight;
 		}
 
@@ -197,7 +204,9 @@ namespace ticker_app {
 			
 			//offScreen Rest.
 			gOffScreen = Graphics.FromImage (offScreen);			
-			gOffScreen.FillRectangle (new SolidBrush (Color.White), 0, 0, myClientSize.Width - scrollWidth, myClientSize.Height);
+			SolidBrush whiteBrush = new SolidBrush (Color.White);
+			gOffScreen.FillRectangle (whiteBrush, 0, 0, myClientSize.Width - scrollWidth, myClientSize.Height);
+			whiteBrush.Dispose();
 			itemTop = 0;
 			
 			//Fill DrawCount
@@ -223,6 +232,14 @@ namespace ticker_app {
 		}
 		
 		protected override void Dispose(bool disposing) {
+			font_b.Dispose();
+			font_r.Dispose();
+			bmp_glass_dark.Dispose();
+			bmp_glass_light.Dispose();
+			ia.Dispose();
+			if (offScreen != null) {
+				offScreen.Dispose();
+			}
 			base.Dispose (disposing);
 		}
 	}

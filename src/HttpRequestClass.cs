@@ -151,6 +151,7 @@ namespace ticker_app
         }
 
         private void HttpRequestClass_Next() {
+            RequestState rs = new RequestState();
             try {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
@@ -178,7 +179,6 @@ namespace ticker_app
                     request = (HttpWebRequest)WebRequest.Create(sname);
                 }
 
-                RequestState rs = new RequestState();
                 rs.request = request;
                 // This call is synchronous and blocks this worker, not the UI thread.
                 rs.response = (HttpWebResponse)request.GetResponse();
@@ -262,6 +262,14 @@ namespace ticker_app
             } catch (System.Net.Sockets.SocketException) {
                 System.Diagnostics.Debug.WriteLine("HttpRequestClass_Next: error -- SocketException occured");
                 downloadException = true;
+            } catch (IOException) {
+                // A connection that drops while the response is read.
+                System.Diagnostics.Debug.WriteLine("HttpRequestClass_Next: error -- IOException occured");
+                downloadException = true;
+            } catch (ObjectDisposedException) {
+                // A chart stream that StockChart closed for a newer download while this one ran.
+                System.Diagnostics.Debug.WriteLine("HttpRequestClass_Next: error -- ObjectDisposedException occured");
+                downloadException = true;
             }
             // Thread Abortion, no clean-up required
             catch (System.Threading.ThreadAbortException e) {
@@ -269,6 +277,13 @@ namespace ticker_app
                 // this block.
                 System.Diagnostics.Debug.WriteLine("HttpRequestClass_Next: thread aborting, msg = " + e.Message);
                 downloadAborted = true;
+            }
+            finally {
+                // A read that throws leaves the response open; closing it twice does no harm.
+                if (rs.response != null) {
+                    rs.response.Close();
+                }
+                System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
             }
         }
     }

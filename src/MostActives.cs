@@ -185,7 +185,8 @@ namespace ticker_app
 			<td class="second name">TransAtlantic Petroleum Ltd.</td>
 */			
 			
-			startFromIdx	= symbols.IndexOf("class=\"first\"", startFromIdx, StringComparison.OrdinalIgnoreCase) + 20;
+			// The scan starts at the first row's marker, or at 0 on a page without one.
+			startFromIdx	= Math.Max(symbols.IndexOf("class=\"first\"", startFromIdx, StringComparison.OrdinalIgnoreCase), 0);
 			while (true) {
 				// when ptrIdx = -1 means the search string was not found, no more to search
 				// find symbol			

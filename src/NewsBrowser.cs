@@ -47,13 +47,15 @@ namespace ticker_app
 			parentForm = inParentForm;
 			address = addr;
 			newsProgBarTimer.Enabled = true;
-			// Restarts the timeout count for the new download.
+			// Restarts the timeout count and drops the previous request for the new download.
 			waitRespSec = 0;
+			newReq = null;
 		}
 
 		void MenuItemBackClick(object sender, EventArgs e)
 		{
 			newsProgBarTimer.Enabled = false;
+			currNewsDone = true;
 			Cursor.Current = Cursors.Default;
 			parentForm.Focus();
 		}
@@ -61,6 +63,7 @@ namespace ticker_app
 		void MenuItemCancel(object sender, EventArgs e)
 		{
 			newsProgBarTimer.Enabled = false;
+			currNewsDone = true;
 			Cursor.Current = Cursors.Default;
 			parentForm.Focus();
 		}
@@ -106,7 +109,8 @@ namespace ticker_app
 
 		/// <summary>
 		/// Removes each &lt;link ...&gt; tag whose brackets surround a "stylesheet" match. Such
-		/// tags are dropped whole; other text is left alone.
+		/// tags are dropped whole; other text is left alone. It stops at a link tag that has no
+		/// closing bracket.
 		/// </summary>
 		void FilterCSS()
 		{
@@ -123,6 +127,13 @@ namespace ticker_app
 					if (k == -1)
 						return;
 					linkEnd = news.IndexOf (">", k, StringComparison.OrdinalIgnoreCase);
+					if (linkEnd == -1)
+						return;
+					// A match before this tag lies outside every tag, so the next match is taken.
+					if (i < k)
+						i = news.IndexOf ("stylesheet", k, StringComparison.OrdinalIgnoreCase);
+					if (i == -1)
+						return;
 					if (k < i && linkEnd > i)
 						break;
 				}

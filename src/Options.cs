@@ -14,6 +14,7 @@ namespace ticker_app
 		{
 			Config1Form configAccount = new Config1Form(inParentForm,newInstall);
 			configAccount.ShowDialog();
+			configAccount.Dispose();
 		}
 	}
 }

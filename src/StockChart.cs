@@ -532,7 +532,8 @@ namespace ticker_app
 			{
 				Color chartBackColor = Color.White;
 				Graphics offScreenG = Graphics.FromImage(offScreen);
-				offScreenG.FillRectangle(new SolidBrush(chartBackColor), offScreenRec);
+				SolidBrush chartBackBrush = new SolidBrush(chartBackColor);
+				offScreenG.FillRectangle(chartBackBrush, offScreenRec);
 				// The source rectangle is the part of chartBmp shown at this zoom, centred on
 				// currCenterX/currCenterY. zoomLevel is a percentage, so 100 shows the whole
 				// bitmap. For a 300 px wide chart at zoom 150 the source is 300*100/150 = 200 px
@@ -545,13 +546,18 @@ namespace ticker_app
 					GraphicsUnit.Pixel, ia);
 
 				e.Graphics.DrawImage(offScreen, 0, chartTitleHeight);
+				chartBackBrush.Dispose();
+				offScreenG.Dispose();
 			}
 			else
 			{
 				Color chartBackColor = Color.White;
 				Graphics offScreenG = Graphics.FromImage(offScreen);
-				offScreenG.FillRectangle(new SolidBrush(chartBackColor), offScreenRec);
+				SolidBrush chartBackBrush = new SolidBrush(chartBackColor);
+				offScreenG.FillRectangle(chartBackBrush, offScreenRec);
 				e.Graphics.DrawImage(offScreen, 0, chartTitleHeight);
+				chartBackBrush.Dispose();
+				offScreenG.Dispose();
 			}	
 		}
 		
@@ -577,6 +583,7 @@ namespace ticker_app
 			offScreenG.DrawImage(backTitle, recTitle, recTitleSrc, GraphicsUnit.Pixel);
 
 			e.Graphics.DrawImage(bmpBackTitle, 0, 0);
+			backTitle.Dispose();
 			offScreenG.Dispose();
 			bmpBackTitle.Dispose();
 		}
@@ -610,8 +617,10 @@ namespace ticker_app
 				// Set only after a download succeeds.
 				visited = true;
 				Debug.WriteLine("StockChart: ChartProgBarTimerTick: chart done, length = "+chart.Length.ToString());
-				// Decoding replaces the old bitmap. The view is recentred and zoom reset because
-				// the new image may have a different size.
+				// Decoding replaces the old bitmap, which is released. The view is recentred and
+				// zoom reset because the new image may have a different size.
+				if (chartBmp != null)
+					chartBmp.Dispose();
 				this.chartBmp = new Bitmap((Stream)chart);
 				currCenterX = chartBmp.Width / 2;
 				currCenterY = chartBmp.Height / 2;

@@ -608,6 +608,7 @@ namespace ticker_app
 			
 			e.Graphics.DrawImage(bmp, 0, 0);
 			
+			topBmp.Dispose();
 			bmpG.Dispose();
 			bmp.Dispose();
 		}
@@ -821,6 +822,7 @@ namespace ticker_app
 		{
 			ComInfo ci = new ComInfo( this, parentForm.slv.SelectedStockSymbol );
 			ci.ShowDialog();
+			ci.Dispose();
 		}
 
 		/// <summary>
@@ -850,7 +852,7 @@ namespace ticker_app
 			String s = parentForm.slv.SelectedStockSymbol;
 			// A symbol containing '^' gives more than one part and is treated as an index.
 			// Pre/after-hours and company info are then disabled. This runs on every menu open, so
-			// it overrides the state left by UpdateForm.
+			// for a stock it disables pre/after-hours while the market is open, as UpdateForm does.
 			String[] sArray = s.Split('^');
 			if( sArray.Length > 1 )
 			{
@@ -859,7 +861,7 @@ namespace ticker_app
 			}
 			else
 			{
-				menuItemAfterHours.Enabled = true;
+				menuItemAfterHours.Enabled = !parentForm.IsMarketOpen();
 				menuItemComInfo.Enabled = true;
 			}
 		}

@@ -55,6 +55,7 @@ namespace ticker_app
             // value.
             resultsForm.ShowDialog();
             LookUpResults = resultsForm.GetResults();
+            resultsForm.Dispose();
 
             // A null result keeps this dialog open so the user can change the search and try
             // again.

@@ -46,7 +46,7 @@ namespace ticker_app
 			myClientSize = new OverrideClientSize();
 			symbolItems = new ArrayList();
 			
-			string url = "http://finance.yahoo.com/lookup?s=" + name;
+			string url = "http://finance.yahoo.com/lookup?s=" + Uri.EscapeDataString(name);
 			if (type.Equals("Stock")) {
 				url += "&t=S";
 			} else if (type.Equals("ETF")) {

@@ -7,7 +7,8 @@ namespace ticker_app
 {
     /// <summary>
     /// Trace listener that writes stqlog.txt into the first STQ directory that exists, or else into
-    /// \Windows. Each start overwrites the file.
+    /// \Windows. Each start overwrites the file. Every write reaches the file at once, so a
+    /// program that ends without disposing the listener loses no line.
     /// </summary>
     public class TextWriterTraceListener : TraceListener
     {
@@ -48,6 +49,10 @@ namespace ticker_app
                 {
                     sw = null;
                 }
+            }
+            if (sw != null)
+            {
+                sw.AutoFlush = true;
             }
         }
 

@@ -28,11 +28,12 @@ namespace ticker_app
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TransientMB));
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
-            this.transientTimer = new System.Windows.Forms.Timer();
+            this.transientTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // mainMenu1

@@ -571,7 +571,7 @@ namespace ticker_app
 			FilterStocks();
 			SortStocks();
 
-			SelectedIndex = 0;
+			SelectedIndex = (localStocksArray.Count > 0) ? 0 : -1;
 			EnsureVisible(SelectedIndex);
 			Refresh();
 		}
@@ -583,7 +583,7 @@ namespace ticker_app
 			// sort list
 			FilterStocks();
 			SortStocks();
-			SelectedIndex = 0;
+			SelectedIndex = (localStocksArray.Count > 0) ? 0 : -1;
 			EnsureVisible(SelectedIndex);
 			Refresh();
 		}
@@ -597,8 +597,9 @@ namespace ticker_app
 			SortStocks();
 			UpdateVs();
 
-			// After a filter change the selection always returns to the top row.
-			SelectedIndex = 0;
+			// After a filter change the selection returns to the top row, or to -1 when nothing
+			// matches.
+			SelectedIndex = (localStocksArray.Count > 0) ? 0 : -1;
 			EnsureVisible(SelectedIndex);
 			Refresh();
 		}
@@ -630,7 +631,7 @@ namespace ticker_app
 		protected void SlvKeyDownHandler(Object sender, KeyEventArgs e) {
 			switch (e.KeyCode) {
 				case Keys.Return:
-					if (SelectedIndex < localStocksArray.Count) { // check to make sure array is not empty
+					if (SelectedIndex >= 0 && SelectedIndex < localStocksArray.Count) { // check to make sure array is not empty
 						((Main)Parent).sdf.Visited = false; // forces detailsform to update
 						((Main)Parent).nh.Visited = false;
 						((Main)Parent).sc.Visited = false;
@@ -716,6 +717,9 @@ namespace ticker_app
 			// Rows that fit in the view. For example, a height of 252 gives 252/28 = 9 rows. The
 			// buffer is rebuilt narrower when the scrollbar is needed.
 			int countCanDisplay = myClientSize.Height/ItemHeight;
+			if (offScreen != null) {
+				offScreen.Dispose();
+			}
 			if (localStocksArray.Count > countCanDisplay) {
 				// frame needs a scrollbar
 				vs.Visible = true;
@@ -761,6 +765,12 @@ namespace ticker_app
 
 			UpdateVs();
 
+			// The edited stock stays selected wherever the new order puts it.
+			for (int idx=0; idx<localStocksArray.Count; idx++) {
+				if (((stockInfo)localStocksArray[idx]).symbol.Equals(name)) {
+					SelectedIndex = idx;
+				}
+			}
 			EnsureVisible(SelectedIndex);
 			Refresh();
 		}
@@ -910,6 +920,8 @@ namespace ticker_app
 			bmp_down.Dispose();
 			bmp_up.Dispose();
 			bmp_alarm.Dispose();
+			bmp_glass_dark.Dispose();
+			bmp_glass_light.Dispose();
 			base.Dispose (disposing);
 		}
 	}

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -266,6 +268,42 @@ namespace ticker_app.Tests
 			File.WriteAllText(Path.Combine(dir, "home.xml"), xml);
 			Registry.CurrentUser.CreateSubKey("ControlPanel\\Home").SetValue("Scheme", dir.Replace('/', '\\') + "\\home.xml");
 			return dir;
+		}
+
+		/// <summary>
+		/// Runs start with the downloads pointed at a server of the test's own, which answers the
+		/// one request with first at once and with rest once the returned event is set. Returns,
+		/// with the downloads pointed back, once first is sent.
+		/// </summary>
+		public static ManualResetEvent Stall(Action start, string first, string rest)
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			ManualResetEvent sent = new ManualResetEvent(false), release = new ManualResetEvent(false);
+			Thread answer = new Thread(delegate() {
+				using (TcpClient client = server.AcceptTcpClient()) {
+					NetworkStream s = client.GetStream();
+					s.Read(new byte[4096], 0, 4096);
+					byte[] b = Encoding.ASCII.GetBytes(first);
+					s.Write(b, 0, b.Length);
+					sent.Set();
+					release.WaitOne();
+					b = Encoding.ASCII.GetBytes(rest);
+					s.Write(b, 0, b.Length);
+				}
+				server.Stop();
+			});
+			answer.IsBackground = true;
+			answer.Start();
+			IWebProxy proxy = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+			try {
+				start();
+				Assert.True(Pump(() => sent.WaitOne(0)), "no download came");
+			} finally {
+				WebRequest.DefaultWebProxy = proxy;
+			}
+			return release;
 		}
 
 		public static int Requests(string part)

@@ -60,6 +60,10 @@ namespace ticker_app.Tests
 				Assert.Equal(new[] { "^DJI", "XOM", "MSFT", "IBM" }, T.Listed(main));
 				Assert.True(((MenuItem)T.Get(main, "menuItemByName")).Checked);
 				Assert.False(((MenuItem)T.Get(main, "menuItemByChange")).Checked);
+				T.Key(main.slv, Keys.Z);
+				T.Click(main, "menuItemByChange");
+				T.Click(main, "menuItemDelete");
+				Assert.Equal(4, main.stocksArray.Count);
 			});
 		}
 
@@ -77,6 +81,8 @@ namespace ticker_app.Tests
 				T.Key(main.slv, Keys.Z);
 				Assert.Empty(T.Listed(main));
 				Assert.False(main.menuItemUpdate.Enabled);
+				T.Click(main, "menuItemDelete");
+				Assert.Equal(3, main.stocksArray.Count);
 			});
 		}
 	
@@ -147,6 +153,8 @@ namespace ticker_app.Tests
 		{
 			StqFixture.Gui(delegate() {
 				Main main = T.Main("IBM MSFT");
+				T.Stock(main, "MSFT").change = 1000;
+				T.Click(main, "menuItemByChange");
 				StockDetailForm sdf = Detail(main);
 				Assert.Equal(15, sdf.detailItems.Count);
 				Assert.Equal("International Business Machines Corporation", Row(sdf, 0).col1Str);
@@ -156,8 +164,11 @@ namespace ticker_app.Tests
 				T.Key(dlv, Keys.Down);
 				Assert.Equal(1, dlv.SelectedIndex);
 				int before = T.Requests("s=IBM&");
+				T.Stock(main, "MSFT").change = -1000;
 				T.Click(sdf, "menuItemUpdate");
 				Assert.True(T.Pump(() => T.Requests("s=IBM&") > before && T.Quoted(main)));
+				Assert.Equal(new[] { "MSFT", "IBM" }, T.Listed(main));
+				Assert.Equal("IBM", main.slv.SelectedStockSymbol);
 				Assert.Equal(T.Stock(main, "IBM").lastTrade.ToString("N2"), Row(sdf, 1).col2Str);
 			});
 		}
@@ -261,6 +272,11 @@ namespace ticker_app.Tests
 				Assert.True(T.Pump(() => ((System.Collections.ArrayList)T.Get(nh, "newsItems")).Count == 10));
 				string tmp = Path.Combine(StqFixture.Install, "tmp.htm");
 				File.Delete(tmp);
+				NewsItem first = (NewsItem)((System.Collections.ArrayList)T.Get(nh, "newsItems"))[0];
+				T.Call(first.newsTitle, "OnGotFocus", EventArgs.Empty);
+				T.Click(nh, "menuItemView");
+				Assert.True(T.Pump(() => T.Get(main.nb, "newReq") != null));
+				T.Click(main.nb, "menuItemBack");
 				NewsItem second = (NewsItem)((System.Collections.ArrayList)T.Get(nh, "newsItems"))[1];
 				T.Call(second.newsTitle, "OnGotFocus", EventArgs.Empty);
 				T.Click(nh, "menuItemView");
@@ -429,9 +445,15 @@ namespace ticker_app.Tests
 		{
 			StqFixture.Gui(delegate() {
 				Registry.LocalMachine.DeleteSubKeyTree("Software\\stq", false);
-				T.Modal(() => Program.Main(), T.Answer(DialogResult.No));
+				string path = Path.Combine(StqFixture.Install, "stqlog.txt"), running = null;
+				T.Modal(() => Program.Main(), T.Step(() => T.MessageBox() != null, delegate() {
+					using (StreamReader r = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) {
+						running = r.ReadToEnd();
+					}
+				}), T.Answer(DialogResult.No));
+				Assert.Contains(" +WelcomForm: welcomeTimerTick", running);
 				Assert.Null(T.Setting("UpdateInterval"));
-				string log = File.ReadAllText(Path.Combine(StqFixture.Install, "stqlog.txt"));
+				string log = File.ReadAllText(path);
 				Assert.Contains(" +Program:Main", log);
 				Assert.Contains(" +WelcomForm: welcomeTimerTick", log);
 				Assert.Contains(" -Program:Main", log);

@@ -135,6 +135,7 @@ namespace ticker_app.Tests
 				Assert.Equal("No symbol found!", Label(new SymbolLookUpResult(new SymbolLookUp(main), "sap", "Stock", "US & Canada")));
 				Assert.Equal("No symbol found!", Label(new Competitors(main.sdf, "ZZZZ")));
 				Assert.Equal("Most Actives data not available!", Label(new MostActives(main, "http://finance.yahoo.com/q/pr?s=IBM", "t")));
+				Assert.Equal("Most Actives data not available!", Label(new MostActives(main, "http://finance.yahoo.com/dnh?s=ZZZZ&n=1", "t")));
 				Assert.Equal("No Business Summary found!", TextBox(new ComInfo(main.sdf, "ZZZZ")));
 			});
 		}
@@ -242,9 +243,47 @@ namespace ticker_app.Tests
 				news.SetValue(nb, "<link rel=\"icon\" href=\"i.ico\"><p>a</p><LINK REL=\"stylesheet\" href=\"s.css\"><p>b</p>");
 				T.Call(nb, "FilterCSS");
 				Assert.Equal("<link rel=\"icon\" href=\"i.ico\"><p>a</p><p>b</p>", news.GetValue(nb));
+				news.SetValue(nb, "<p>a</p><link rel=\"stylesheet\" href=\"s.css\"");
+				T.Call(nb, "FilterCSS");
+				Assert.Equal("<p>a</p><link rel=\"stylesheet\" href=\"s.css\"", news.GetValue(nb));
 				news.SetValue(nb, "a<img src=1>b<IMG src=2");
 				T.Call(nb, "FilterTag", "<img", ">");
 				Assert.Equal("ab<IMG src=2", news.GetValue(nb));
+			});
+		}
+
+		[Fact]
+		public void MostActivesListsTheFirstRowOfAPageWithoutAHeader()
+		{
+			StqFixture.Gui(delegate() {
+				Main main = Unshown("");
+				string page = "<table><tr class=\"alt\"><td class=\"first\"><a href=\"/q?s=ORCL\">ORCL</a></td><td class=\"second name\">Oracle Corporation</td></tr></table>";
+				MostActives f = null;
+				T.Stall(() => f = new MostActives(main, "http://finance.yahoo.com/actives?e=o", "t"),
+					"HTTP/1.1 200 OK\r\nContent-Length: " + page.Length + "\r\n\r\n" + page, "").Set();
+				Assert.Equal("ORCL", Shows(f, () => T.Get(f, "symbBox") == null ? null : ((CheckBox[])T.Get(f, "symbBox"))[0].Text));
+			});
+		}
+
+		[Fact]
+		public void AChartChosenWhileTheLastOneDownloadsFailsTheOldAndShowsTheNew()
+		{
+			StqFixture.Gui(delegate() {
+				Main main = T.Main("IBM");
+				T.Key(main.slv, Keys.Return);
+				StockChart sc = main.sc;
+				sc.UpdateForm();
+				Assert.True(T.Pump(() => T.Get(sc, "chartBmp") != null));
+				HttpRequestClass stalled = null;
+				System.Threading.ManualResetEvent rest = T.Stall(delegate() {
+					T.Click(sc, "menuItem1Day");
+					stalled = (HttpRequestClass)T.Get(sc, "newReq");
+				}, "HTTP/1.1 200 OK\r\nContent-Length: 2000\r\n\r\n" + new string('x', 1000), new string('x', 1000));
+				int before = T.Requests("z?s=IBM&t=5y");
+				T.Click(sc, "menuItem5Yr");
+				rest.Set();
+				Assert.True(T.Pump(() => stalled.IsDone() == WebReqStatus.Failed));
+				Assert.True(T.Pump(() => T.Requests("z?s=IBM&t=5y") > before && !((Timer)T.Get(sc, "chartProgBarTimer")).Enabled));
 			});
 		}
 
