@@ -60,10 +60,6 @@ namespace ticker_app {
         System.IntPtr pluginq = System.IntPtr.Zero;
         public bool lcdOn = true;
         public bool savedLcdOn = true;
-        /// <summary>
-        /// POWER_STATE_ON and POWER_STATE_USERIDLE also serve as the multipliers 65536 and 16777216
-        /// in ConvertByteArray.
-        /// </summary>
         const uint POWER_STATE_PASSWORD = 0x10000000;
 
         const uint POWER_STATE_ON = 0x00010000;
@@ -100,7 +96,7 @@ namespace ticker_app {
             // The queue is named, so any other opener of "streqq" shares it.
             pluginq = CreateMsgQueue("streqq", ref msgqopts);
 
-            RequestPowerNotifications(pnq, (uint)1);
+            RequestPowerNotifications(pnq, 1);
             t = new Thread(new ThreadStart(MonitorLCD));
             t.IsBackground = true;
 
@@ -229,8 +225,8 @@ namespace ticker_app {
             uint ret = 0;
             ret += array[offset + 0];
             ret += (uint)(array[offset + 1] * 256);
-            ret += (uint)(array[offset + 2] * POWER_STATE_ON);
-            ret += (uint)(array[offset + 3] * POWER_STATE_USERIDLE);
+            ret += (uint)(array[offset + 2] * 65536);
+            ret += (uint)(array[offset + 3] * 16777216);
             return ret;
         }
     }
