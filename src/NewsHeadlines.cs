@@ -225,14 +225,14 @@ namespace ticker_app {
                 string[] parts	= line.Split('\t');
                 if (parts.Length >= 5) {
                     string dt	= parts[0];
-                    string tick	= parts[1];
-                    string origin = parts[2];
+                    string link	= parts[1];
+                    string title = parts[2];
                     string ts	= parts[3];
-                    string fulltitle = parts[4];
-                    string[] tickparts = tick.Split('*');
-                    // A symbol like "AB*CD" keeps only "CD". A symbol without '*' is kept
-                    // unchanged.
-                    if (tickparts.Length >= 2) { tick = tickparts[1]; }
+                    string source = parts[4];
+                    string[] linkparts = link.Split('*');
+                    // A link like "*http://..." keeps only the part after the '*'. A link without
+                    // '*' is kept unchanged.
+                    if (linkparts.Length >= 2) { link = linkparts[1]; }
 
                     Int64 l;
                     try {
@@ -253,7 +253,7 @@ namespace ticker_app {
                         String.Format("{0:D2}", localDatetime.Minute);
                     // y is passed by reference, and whatever value it holds after the loop places
                     // the download link. index starts at 1 and counts only accepted lines.
-                    newsItems.Add(new NewsItem(this, ts + " " + fulltitle, origin, tick, ref y, index++));
+                    newsItems.Add(new NewsItem(this, ts + " " + source, title, link, ref y, index++));
                 }
             }
 
