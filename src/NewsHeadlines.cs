@@ -261,7 +261,7 @@ namespace ticker_app {
             // first download and is gone once 20 items have been requested.
             if (numOfNews < MAX_NEWS_ITEMS) {
                 linkLabelDownload.Location = new Point(0, (y + nhTitleHeight));
-                linkLabelDownload.Size	= new Size((myClientSize.Width - 6 - 2), MAX_NEWS_ITEMS);
+                linkLabelDownload.Size	= new Size((myClientSize.Width - 6 - 2), 20);
                 // Removing the handler before adding it keeps a single subscription, because this
                 // block runs after every download.
                 linkLabelDownload.Click -= new System.EventHandler(LinkLabelDownloadClick);
