@@ -249,7 +249,7 @@ namespace ticker_app
 
 			currentSymbol = sn;
 			detailItems.Clear();
-			stockInfo si = new stockInfo();
+			stockInfo si;
 			int i;
 			for( i = 0; i < parentForm.stocksArray.Count; i++ )
 			{
@@ -631,8 +631,7 @@ namespace ticker_app
 		{
 			Debug.WriteLine("+StockDetailForm:UpdateDetailQuote");
 
-			stockInfo si = new stockInfo();
-			si = (stockInfo)parentForm.stocksArray[stockIndex];
+			stockInfo si = (stockInfo)parentForm.stocksArray[stockIndex];
 			parentForm.InitiateQuoteRequest( si.symbol, true );
 
 			Debug.WriteLine("-StockDetailForm:UpdateDetailQuote");
@@ -770,12 +769,12 @@ namespace ticker_app
 						tmpItem = (itemInfo)detailItems[1];
 						tmpItem.col1Str = caption;
 						tmpItem.col2Str = (String)strList[0];
-						detailItems[1] = (itemInfo)tmpItem;
+						detailItems[1] = tmpItem;
 
 						tmpItem = (itemInfo)detailItems[2];
 						tmpItem.col1Str = "Time";
 						tmpItem.col2Str = (String)strList[5];
-						detailItems[2] = (itemInfo)tmpItem;
+						detailItems[2] = tmpItem;
 
 						tmpItem = (itemInfo)detailItems[3];
 						if( isUp == true )
@@ -794,7 +793,7 @@ namespace ticker_app
 							tmpItem.col2Color = this.ForeColor;
 						}
 
-						detailItems[3] = (itemInfo)tmpItem;
+						detailItems[3] = tmpItem;
 
 						// Only the list view is redrawn; stocksArray is not touched, so the next
 						// GetStockDetail restores the regular quote rows.
