@@ -573,9 +573,9 @@ namespace ticker_app
 			// otherwise. The resource name is the assembly name plus the file name, so renaming
 			// either breaks the lookup.
 			if(reachedTitle)
-				backTitle = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName.Name + (".glass_title_chart.png")));
+				backTitle = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName.Name + ".glass_title_chart.png"));
 			else
-				backTitle = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName.Name + (".glass_title_chart_dh.png")));
+				backTitle = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName.Name + ".glass_title_chart_dh.png"));
 
 
 			Rectangle recTitle = new Rectangle(0, 0, myClientSize.Width, chartTitleHeight);
@@ -592,10 +592,9 @@ namespace ticker_app
 		{
 			String urlchart;
 			//Sets stock info from parentForm array
-			stockInfo tempStock = new stockInfo();
 			// The symbol comes from the entry at parentForm.sdf.stockIndex, so that index must be
 			// valid for stocksArray.
-			tempStock = (stockInfo)parentForm.stocksArray[parentForm.sdf.stockIndex];
+			stockInfo tempStock = (stockInfo)parentForm.stocksArray[parentForm.sdf.stockIndex];
 			this.Text = "STQ [" + tempStock.symbol + " chart]";
 
 			//Sets url with new data
@@ -621,7 +620,7 @@ namespace ticker_app
 				// zoom reset because the new image may have a different size.
 				if (chartBmp != null)
 					chartBmp.Dispose();
-				this.chartBmp = new Bitmap((Stream)chart);
+				this.chartBmp = new Bitmap(chart);
 				currCenterX = chartBmp.Width / 2;
 				currCenterY = chartBmp.Height / 2;
 				zoomLevel = MIN_ZOOM_LEVEL;
