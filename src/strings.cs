@@ -649,12 +649,12 @@ namespace ticker_app
 					// Only A to Z are used, and only while something is listed. For example,
 					// Keys.C gives offset 2, then 'c', then 'C'. Adding a letter can only shrink
 					// the matches, so the current filtered list is narrowed without re-cloning.
-					if (((int)e.KeyCode >= (int)Keys.A) &&
-						((int)e.KeyCode <= (int)Keys.Z) &&
+					if ((e.KeyCode >= Keys.A) &&
+						(e.KeyCode <= Keys.Z) &&
 						(localStocksArray.Count > 0)) {
 						// map value to A-Z
-						char temp = (char)((int)(e.KeyCode)-(int)(Keys.A));
-						temp = (char)(temp + (char)(97)); // 'a'
+						char temp = (char)(e.KeyCode - Keys.A);
+						temp = (char)(temp + 'a');
 
 						symbolSearchStr.Append(Char.ToUpper(temp));
 						searchString = " [Find: " + symbolSearchStr.ToString() + "_]";
