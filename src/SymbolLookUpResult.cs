@@ -100,7 +100,7 @@ namespace ticker_app
         // Parsing symbol lookup results
         private void ParseSymbols()
         {
-        	int start, end, pos;
+        	int start, end;
         	foundSymbol newSymb = new foundSymbol();
         	start = end = 0;
         	while (true) {
@@ -125,9 +125,8 @@ namespace ticker_app
 	        	}
 	        	// The name search starts after this link, so the name is the first cell that
 	        	// follows the symbol.
-	        	pos = end;
 	        	// Find name
-	        	start = pos;
+	        	start = end;
 	        	start = symbols.IndexOf ("<td>", start, StringComparison.OrdinalIgnoreCase);
 	        	if (start == -1) {
 	        		break;
