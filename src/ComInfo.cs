@@ -52,7 +52,6 @@ namespace ticker_app
             } else if (result == WebReqStatus.Failed) {
             	Debug.WriteLine("Business Summary: download failed");
             	waitResponseTimer.Enabled = false;
-            	Font smallSystemFont = new Font ("Segoe Condensed", 10.0f, FontStyle.Regular);
             	// On failure the message replaces the text box contents, and nothing is parsed.
             	textBox1.Text = "Download company info failed!";
             }
