@@ -60,7 +60,7 @@ namespace ticker_app
 			parentForm.Focus();
 		}
 
-		void MenuItemCancel(object sender, EventArgs e)
+		void MenuItemCancelClick(object sender, EventArgs e)
 		{
 			newsProgBarTimer.Enabled = false;
 			currNewsDone = true;
@@ -231,7 +231,7 @@ namespace ticker_app
 			menuItemBack.Click += new EventHandler (MenuItemBackClick);
 			// menuItemCancel
 			menuItemCancel.Text = "Cancel";
-			menuItemCancel.Click += new EventHandler (MenuItemCancel);
+			menuItemCancel.Click += new EventHandler (MenuItemCancelClick);
 			// newsProgBarTimer
 			newsProgBarTimer.Interval = 1000;
 			newsProgBarTimer.Tick += new EventHandler (NewsProgBarTimerTick);
