@@ -237,14 +237,14 @@ namespace ticker_app
 				Font nameFont	= new System.Drawing.Font("Segoe Condensed", 10F, System.Drawing.FontStyle.Bold);
 				SizeF sizef		= g.MeasureString("A", nameFont);
 				
-				const int bottMarg = 6;
+				const int sbWidth = 6;
 	
 				// Row height is 1.1 times the font height. The checkbox is ten widths of "A" wide,
 				// and the name starts 10 px to its right. For example, if "A" is 8.4 px wide,
 				// colWidth is 9, the box is 90 wide and the name sits at x=100.
 				int rowHeight		= (int)(sizef.Height*1.1);
 				int colWidth		= (int)(g.MeasureString("A", nameFont).Width*1.1);
-				int maxNameWidth	= myClientSize.Width - bottMarg - 2;
+				int maxNameWidth	= myClientSize.Width - sbWidth - 2;
 				int ypos			= 0;
 				
 				// add row for each symbol found
