@@ -452,7 +452,6 @@ namespace ticker_app
 			localStocksArray = (ArrayList)globalStocksArray.Clone();
 			
 
-			// ADD A NEW ITEM COUNT VARIABLE "initialItemCount"
 			initialItemCount = globalStocksArray.Count;
 
 			// INITIALIZE SORT COMPARERS
